@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using ReprogramFlash_CS;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Drives Form1 through its controls on the display, answering its modal dialogs from a timer
+/// that keeps ticking inside their loops: message boxes are recorded and closed, and the file
+/// dialog is given the file to open.
+/// </summary>
+public class FormTests : IDisposable
+{
+    readonly Form1 form;
+    readonly List<string> messages = new List<string>();
+    readonly System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 50 };
+    // One lasting folder: the file dialog opens next time in the folder it last used.
+    static readonly string rom = Path.Combine(Path.GetTempPath(), "image.rom");
+    string fileToOpen;
+
+    static FormTests()
+    {
+        Application.EnableVisualStyles();
+        Application.SetCompatibleTextRenderingDefault(false);
+    }
+
+    public FormTests()
+    {
+        form = new Form1();
+        form.Show();
+        form.Activate();
+        Pump(() => Form.ActiveForm == form);
+        answer.Tick += Answer;
+        answer.Start();
+    }
+
+    public void Dispose()
+    {
+        answer.Stop();
+        form.Close();
+    }
+
+    T Get<T>(string name)
+    {
+        return (T)typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+    }
+
+    static IEnumerable<Control> All(Control parent)
+    {
+        return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+    }
+
+    void Answer(object sender, EventArgs e)
+    {
+        foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList())
+        {
+            FieldInfo text = open.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (text != null)
+            {
+                messages.Add((string)text.GetValue(open));
+                open.Close();
+            }
+            else if (fileToOpen != null)
+            {
+                All(open).OfType<ComboBox>().First(c => c.Text.EndsWith(".rom")).Text = fileToOpen;
+                fileToOpen = null;
+                // Clicked after this tick, so that a message box it shows is answered by the next.
+                Button button = All(open).OfType<Button>().First(b => b.Text.Contains("Open"));
+                open.BeginInvoke((Action)button.PerformClick);
+            }
+        }
+    }
+
+    static void Pump(Func<bool> done, int seconds = 10)
+    {
+        DateTime end = DateTime.Now.AddSeconds(seconds);
+        while (!done())
+        {
+            Assert.True(DateTime.Now < end, "timed out");
+            Application.DoEvents();
+            Thread.Sleep(10);
+        }
+    }
+
+    void Click(string button)
+    {
+        Get<Button>(button).PerformClick();
+    }
+
+    void Load(int target, string content)
+    {
+        Get<ComboBox>("ComboBox_target").SelectedIndex = target;
+        File.WriteAllText(rom, content);
+        fileToOpen = rom;
+        Click("ButtonLoad");
+    }
+
+    [Fact]
+    public void StartShowsBuildNumberAndTargets()
+    {
+        Assert.Equal("Reprogram Flash C# Edition - Build Number : " + typeof(Form1).Assembly.GetName().Version, form.Text);
+        Assert.Equal(new object[] { "Microchip PIC18F26K22", "Microchip PIC18F24J10", "Microchip PIC18F24J10-EEPROM",
+                                    "Microchip PIC18F67J60", "Atmel ATMega16 / ATMega161", "Microchip PIC16F873" },
+                     Get<ComboBox>("ComboBox_target").Items.Cast<object>());
+    }
+
+    [Theory]
+    // PIC18F26K22 with the three header lines: checksum at word 0x400, end at word 0x401.
+    [InlineData(0, "9600\n\n9600\n000400:1234\n000401:0450\n000402:ABCD\n000420:0001\n", "0x000450", "0x1234")]
+    // PIC16F873: end from words 3832 and 3833, checksum from 3834 and 3835, high byte first.
+    [InlineData(5, "000004:0123\n000EF8:000E\n000EF9:0000\n000EFA:0012\n000EFB:0034\n", "0x000E00", "0x1234")]
+    // ATmega16: fixed end 7679, checksum from word 7679.
+    [InlineData(4, "000000:1111\n001DFF:BEEF\n", "0x001DFF", "0xBEEF")]
+    public void LoadShowsEndAndChecksum(int target, string rom, string end, string checksum)
+    {
+        Load(target, rom);
+        Assert.Empty(messages);
+        Assert.Equal(end, Get<TextBox>("textBox_programend").Text);
+        Assert.Equal(checksum, Get<TextBox>("textBox_programsum").Text);
+    }
+
+    [Fact]
+    public void LoadRefusesWithoutTargetAndBadFiles()
+    {
+        Click("ButtonLoad");
+        Assert.Equal(new[] { "Select a Target System first" }, messages);
+        Assert.Equal("", Get<TextBox>("textBox_fileselected").Text);
+
+        Load(0, "000400:1234\n0004010450\n");
+        // PIC18F24J10 ends at byte address 15360 at the most.
+        Load(1, "000400:1234\n000401:3C01\n");
+        Assert.Equal(new[] { "Select a Target System first", "Unrecognized File Input", "Unrecognized File Input" }, messages);
+        Assert.Equal("", Get<TextBox>("textBox_programend").Text);
+    }
+
+    [Fact]
+    public void DetailsShowsAndHidesTheLog()
+    {
+        Click("buttonDetails");
+        Assert.Equal(new System.Drawing.Size(490, 510), form.Size);
+        Assert.Equal("^", Get<Button>("buttonDetails").Text);
+        Click("buttonDetails");
+        Assert.Equal(new System.Drawing.Size(490, 180), form.Size);
+        Assert.Equal("i", Get<Button>("buttonDetails").Text);
+    }
+}
