@@ -580,7 +580,7 @@ namespace ReprogramFlash_CS
             {
                 MessageBox.Show("Communication Write Error.\n", "Comm Error", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
-            logbox.Text = logbox.Text + ("Sending " + instr + "\r\n");
+            logbox.AppendText("Sending " + instr + "\r\n");
         }
 
         /// <summary>
@@ -838,6 +838,7 @@ namespace ReprogramFlash_CS
             timer1.Interval = 50;
             if (programming && (sp.IsOpen))
             {
+                DoUpdate(sender, e);    // Mono's SerialPort never raises DataReceived: read replies here
                 process_Serial(false, 0);
             }                
 
@@ -921,7 +922,7 @@ namespace ReprogramFlash_CS
             }
             if (sp.IsOpen)
             {
-	            logbox.Text += "Send Force Boot\n";
+	            logbox.Text += "Send Exit Boot\n";
                 Byte[] SendBuffer = new byte[10];
                 sp.DiscardOutBuffer();
                 sp.DiscardInBuffer();
