@@ -5,12 +5,5 @@ cd "$(dirname "$0")"
 apt-get update -qq
 DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-devel libmono-system-windows-forms4.0-cil xvfb openbox socat >/dev/null
 dotnet build tests
-if [ -z "${DISPLAY:-}" ]; then
-    export DISPLAY=:99
-    Xvfb $DISPLAY -screen 0 1024x768x24 & started="$!"
-    sleep 1
-    openbox & started="$! $started"
-    trap 'kill $started' EXIT
-    sleep 1
-fi
-mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Debug/net48/Tests.dll
+. stubs/desktop.sh
+LD_PRELOAD="$PWD/stubs/ptyserial.so" mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Debug/net48/Tests.dll
