@@ -33,8 +33,8 @@ public class SerialTests : FormDriver
     }
 
     /// <summary>
-    /// Chooses the port in Form1, opens the device end and, given its arguments, runs the
-    /// bootloader stand-in there until the cable is gone.
+    /// Chooses the port in Form1, opens the device end and runs the bootloader stand-in there,
+    /// with these protocol arguments, until the cable is gone.
     /// </summary>
     void Connect(params string[] bootloader)
     {
