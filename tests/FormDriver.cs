@@ -20,7 +20,8 @@ public abstract class FormDriver : IDisposable
     protected readonly Form1 form;
     protected readonly List<string> messages = new List<string>();
     readonly System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 50 };
-    // One lasting folder: the file dialog opens next time in the folder it last used.
+    // One lasting file: Mono's file dialog opens in the folder it last used, and where that folder
+    // is gone it falls back to ~/Desktop, which may not exist.
     static readonly string romFile = Path.Combine(Path.GetTempPath(), "image.rom");
     string fileToOpen;
 
