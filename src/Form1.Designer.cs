@@ -118,7 +118,7 @@ namespace ReprogramFlash_CS
             // 
             this.openBinaryFileDialog.DefaultExt = "rom";
             this.openBinaryFileDialog.FileName = "*.rom";
-            this.openBinaryFileDialog.Filter = "ROM Files (*.rom)|*.rom|All Files(*.*)|";
+            this.openBinaryFileDialog.Filter = "ROM Files (*.rom)|*.rom|All Files(*.*)|*.*";
             this.openBinaryFileDialog.Title = "Open Binary Source File";
             // 
             // textBox_programend

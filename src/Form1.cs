@@ -290,7 +290,7 @@ namespace ReprogramFlash_CS
                             }
                             else
                             {
-                                startup_baudrate = Int32.Parse(line);
+                                failure = !Int32.TryParse(line, out startup_baudrate);
                             }
                         }
                         else if (lines == 1)
@@ -306,14 +306,14 @@ namespace ReprogramFlash_CS
                             }
                             else
                             {
-                                program_buadrate = Int32.Parse(line);
+                                failure = !Int32.TryParse(line, out program_buadrate);
                             }
                         }
                         if (lines > 2)
                         {
-                            if (line[6] == ':')
+                            if (line.Length < 7 || line[6] == ':')
                             {
-                                Insertrom(line);
+                                try { Insertrom(line); } catch (FormatException) { failure = true; }
                             }
                             else
                             {
@@ -361,6 +361,7 @@ namespace ReprogramFlash_CS
                     }
                     if (failure)
                     {
+                        last_address = 0;
                         MessageBox.Show("Unrecognized File Input");
                         return;
                     }

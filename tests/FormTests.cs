@@ -21,6 +21,8 @@ public class FormTests : FormDriver
     [InlineData(5, "000004:0123\n000EF8:000E\n000EF9:0000\n000EFA:0012\n000EFB:0034\n", "0x000E00", "0x1234")]
     // ATmega16: fixed end 7679, checksum from word 7679.
     [InlineData(4, "000000:1111\n001DFF:BEEF\n", "0x001DFF", "0xBEEF")]
+    // A blank line is skipped.
+    [InlineData(0, "000400:1234\n\n000401:0450\n", "0x000450", "0x1234")]
     public void LoadShowsEndAndChecksum(int target, string rom, string end, string checksum)
     {
         Load(target, rom);
@@ -41,6 +43,14 @@ public class FormTests : FormDriver
         Load(1, "000400:1234\n000401:3C01\n");
         Assert.Equal(new[] { "Select a Target System first", "Unrecognized File Input", "Unrecognized File Input" }, messages);
         Assert.Equal("", Get<TextBox>("textBox_programend").Text);
+
+        // A header that is not a number and a word that is not hex reject the file too, and a
+        // rejected file leaves nothing to program, even after a good one.
+        Load(0, "000400:1234\n000401:0450\n");
+        Load(0, "96OO\n\n9600\n000400:1234\n000401:0450\n");
+        Load(0, "000400:12G4\n000401:0450\n");
+        Click("ButtonProgram");
+        Assert.Equal(new[] { "Unrecognized File Input", "Unrecognized File Input", "Load a Binary File" }, messages.Skip(3));
     }
 
     [Fact]
