@@ -203,7 +203,7 @@ namespace ReprogramFlash_CS
                         // cause another DataReceived.
                         byte[] buffer = new byte[10];
                         int nbytes = sp.BytesToRead;
-                        while (nbytes > 0)
+                        while (nbytes > 0 && sp.IsOpen)
                         {
                             sp.Read(buffer, 0, 1);
                             nbytes--;
@@ -627,6 +627,7 @@ namespace ReprogramFlash_CS
                     // bits. For example, address 4 gives 0x00 + 0x04 = 0x04.
                     checksum_want = (byte)((program_address >> 8) + (program_address));
                     serial_state = VERIFY_CHECKSUM;
+                    message_timeout = 100;
                     byte_index = 0;
                     sent_data = false;
                     break;
@@ -645,6 +646,7 @@ namespace ReprogramFlash_CS
                             checksum_read += (HexChar2Dec(inchar));
                             if (checksum_read == checksum_want)
                             {
+                                msg_fail_count = 0;
                                 // Progress Bar
                                 progressBar.Value = (int)program_address;
                                 // The first good reply after "a" only confirms the address. Only
@@ -666,6 +668,15 @@ namespace ReprogramFlash_CS
                             }
                         }
                     }
+                    else if (message_timeout > 0)
+                    {
+                        message_timeout--;
+                    }
+                    else
+                    {
+                        logbox.Text = logbox.Text + ("---------------------- Checksum Reply Timeout\n");
+                        serial_state = SERIAL_FLUSH;
+                    }
                     break;
                 case SEND_NEXT_DATA:  // data transmit
                     program_data = memorymap[program_address];
@@ -677,6 +688,7 @@ namespace ReprogramFlash_CS
                     checksum_want = (byte)(((program_address+1) >> 8) + (program_address+1));
                     checksum_want += (byte)((program_data >> 8) + (program_data));
                     serial_state = VERIFY_CHECKSUM;
+                    message_timeout = 100;
                     byte_index = 0;
                     sent_data = true;
                     break;
@@ -938,6 +950,7 @@ namespace ReprogramFlash_CS
                 {
                     logbox.Text = logbox.Text + (string.Format("---------------------- Comm Write Error 'P'\n"));
                     MessageBox.Show("Communication Write Error.\n", "Comm Error", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                    sp.Close();
                 }
             }
         }
@@ -1007,6 +1020,7 @@ namespace ReprogramFlash_CS
                 {
                     logbox.Text = logbox.Text + (string.Format("---------------------- Comm Write Error 'P'\n"));
                     MessageBox.Show("Communication Write Error.\n", "Comm Error", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                    sp.Close();
                 }
             }				
 

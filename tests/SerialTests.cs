@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -69,6 +70,36 @@ public class SerialTests : FormDriver
     public void ProgramFlashWritesThePIC16F873FileWordByWord()
     {
         Flash(5, "000004:0123\n000100:3FFF\n000EF8:000E\n000EF9:0000\n000EFA:0012\n000EFB:0034\n", "word");
+    }
+
+    [Fact]
+    public void ProgramFlashGivesUpWhenThePIC16F873DoesNotAnswer()
+    {
+        Load(5, "000004:0123\n000EF8:000E\n000EF9:0000\n");
+        Get<ComboBox>("ComboBox_comport").SelectedItem = Port;
+        device.Open();
+        Click("ButtonProgram");
+        Pump(() => messages.Count > 0, 120);
+        Assert.Equal(new[] { "Error programming address 0x000004" }, messages);
+    }
+
+    [Fact]
+    public void ProgramFlashCompletesWhenMoreBytesFollowTheLastReply()
+    {
+        Load(0, "000400:1234\n000401:0450\n");
+        Get<ComboBox>("ComboBox_comport").SelectedItem = Port;
+        device.Open();
+        new Thread(() =>
+        {
+            byte[] frame = new byte[67];    // '>', two address bytes and 32 words
+            for (int i = 0; i < frame.Length; i++) frame[i] = (byte)device.ReadByte();
+            device.Write(new[] { (byte)frame.Skip(1).Sum(b => b) }, 0, 1);
+            device.ReadByte();              // 'P'
+            device.Write("p\n");
+        }) { IsBackground = true }.Start();
+        Click("ButtonProgram");
+        Pump(() => messages.Count > 0);
+        Assert.Equal(new[] { "Update Complete" }, messages);
     }
 
     [Fact]
