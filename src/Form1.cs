@@ -120,7 +120,7 @@ namespace ReprogramFlash_CS
         private int     memsize = 0;
         private uint    last_address = 0;
         private ushort  programcsum = 0;
-        private int     program_buadrate = 0;
+        private int     program_baudrate = 0;
         private int     startup_baudrate = 0;
         private bool    receive_handler_open = false;
 
@@ -286,7 +286,7 @@ namespace ReprogramFlash_CS
                                 lines = 3;
                                 startup_baudrate = default_startup_rate[TargetIndex];
                                 startup_text = default_startup_text[TargetIndex];
-                                program_buadrate = default_program_rate[TargetIndex];
+                                program_baudrate = default_program_rate[TargetIndex];
                             }
                             else
                             {
@@ -302,11 +302,11 @@ namespace ReprogramFlash_CS
                             if (line.Length > 6)   // no program_baud_rate field
                             {
                                 lines = 3;
-                                program_buadrate = default_program_rate[TargetIndex];
+                                program_baudrate = default_program_rate[TargetIndex];
                             }
                             else
                             {
-                                failure = !Int32.TryParse(line, out program_buadrate);
+                                failure = !Int32.TryParse(line, out program_baudrate);
                             }
                         }
                         if (lines > 2)
@@ -414,7 +414,7 @@ namespace ReprogramFlash_CS
             try
             {
                 sp.PortName = SelectedComPort;
-                sp.BaudRate = program_buadrate;
+                sp.BaudRate = program_baudrate;
                 sp.Handshake = Handshake.None;
                 sp.ReadTimeout = 500;
                 sp.WriteTimeout = 1500;
@@ -505,10 +505,10 @@ namespace ReprogramFlash_CS
 
             SendBuffer[0] = (byte)'>';
 
-            bool nonfirst = false;
+            bool nonblank = false;
             // Blocks whose words are all 0xFFFF are skipped without being sent. The memory map is
             // pre-filled with 0xFFFF, so only blocks holding loaded data go out.
-            while (!nonfirst && (program_address < MEMSIZEARRAY[TargetIndex]))
+            while (!nonblank && (program_address < MEMSIZEARRAY[TargetIndex]))
             {
                 // program_address counts 16-bit words; the bootloader receives a byte address. For
                 // example, word 0x400 goes out as byte address 0x800, giving bytes 0x00, 0x08.
@@ -527,11 +527,11 @@ namespace ReprogramFlash_CS
                     SendBuffer[addrout_length[TargetIndex] + 2 + index] = (byte)((memorymap[program_address + i] & 0xFF00) >> 8);
                     if (memorymap[program_address + i] != 0xFFFF)
                     {
-                        nonfirst = true;
+                        nonblank = true;
                     }
                     index += 2;
                 }
-                if (!nonfirst)
+                if (!nonblank)
                 {
                     program_address += block_length[TargetIndex];
                 }
@@ -921,7 +921,7 @@ namespace ReprogramFlash_CS
             try
             {
                 sp.PortName = SelectedComPort;
-                sp.BaudRate = program_buadrate;
+                sp.BaudRate = program_baudrate;
                 sp.Handshake = Handshake.None;
                 sp.ReadTimeout = 500;
                 sp.WriteTimeout = 1500;
@@ -984,7 +984,7 @@ namespace ReprogramFlash_CS
             try
             {
                 sp.PortName = SelectedComPort;
-                sp.BaudRate = program_buadrate;
+                sp.BaudRate = program_baudrate;
                 sp.Handshake = Handshake.None;
                 sp.ReadTimeout = 500;
                 sp.WriteTimeout = 1500;
