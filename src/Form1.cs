@@ -330,9 +330,9 @@ namespace ReprogramFlash_CS
                             // On the PIC16F873, the end address and checksum are stored in the
                             // image as two words each, high byte first. For example, words 0x0E
                             // and 0x00 at 3832/3833 give an end of 0x0E00 = 3584.
-                            last_address = (uint)(memorymap[3832]*256+memorymap[3833]); 
+                            last_address = (uint)(memorymap[datalength_addrhi[TargetIndex]]*256+memorymap[datalength_addrlo[TargetIndex]]); 
                             if (last_address > 3831) failure = true;
-                            programcsum = (ushort)(memorymap[3834]*256+memorymap[3835]);
+                            programcsum = (ushort)(memorymap[csum_address[TargetIndex]]*256+memorymap[csum_address[TargetIndex]+1]);
                         }
                         else
                         {
@@ -346,7 +346,7 @@ namespace ReprogramFlash_CS
                             }
                             else
                             {
-                                last_address = (uint)memorymap[datalength_addrlo[TargetIndex]];
+                                last_address = memorymap[datalength_addrlo[TargetIndex]];
                             }
                             if (datalength_addrhi[TargetIndex] != 0xFFFFFFFF)
                             {
@@ -356,7 +356,7 @@ namespace ReprogramFlash_CS
                             {
                                 failure = true;
                             }
-                            programcsum = (ushort)memorymap[csum_address[TargetIndex]];
+                            programcsum = memorymap[csum_address[TargetIndex]];
                         }
                     }
                     if (failure)
