@@ -41,7 +41,8 @@ public class SerialTests : FormDriver
     {
         Get<ComboBox>("ComboBox_comport").SelectedItem = Port;
         device.Open();
-        new Thread(() => Bootloader.Program.Serve(device, bootloader, bootloaderLines)) { IsBackground = true }.Start();
+        // Mono may report the cable's end as a timeout rather than as end of stream.
+        new Thread(() => { try { Bootloader.Program.Serve(device, bootloader, bootloaderLines); } catch (System.TimeoutException) { } }) { IsBackground = true }.Start();
     }
 
     void Flash(int target, string rom, params string[] bootloader)
